@@ -108,6 +108,9 @@ namespace Telmelia.Lk.Api.Ui
                 index = logiPath.IndexOf(':', 1);
             }
 
+            // A rooted path such as "/mnt/app" is nested as "mnt/app".
+            logiPath = logiPath.TrimStart('/', '\\');
+
             path = Path.Combine(path, logiPath, Environment.UserName);
 
             // On a network temp folder the machine name is appended, so one user on several

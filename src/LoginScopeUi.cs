@@ -40,11 +40,9 @@ namespace Telmelia.Lk.Api.Ui
       // Verbose is always true here, and the service call blocks until it returns.
       var response = _apiService.RunLoginProgram(new RunLoginProgramRequest { CoreObjectId = CoreObjectId, ProgramType = programType, Verbose = true });
 
-      // The message reports CoreObjectId, not the response's ErrorMessage, so the server's reason
-      // is not passed on to the caller.
       if (!response.Success)
       {
-        throw new ApiException(string.Format("Running the login program failed: {0}", CoreObjectId));
+        throw new ApiException(string.Format("Running the login program failed: {0}", response.ErrorMessage));
       }
 
       // A successful call can still report a non-Ok status, so callers must check the returned

@@ -57,7 +57,7 @@ namespace Telmelia.Lk.Api.Ui
             var response = asyncCall.WrapAsync(() => _apiService.GetProjectRunnables(new BaseMethodRequest() { CoreObjectId = CoreObjectId }));
             if (!response.Success)
             {
-                throw new Exception(string.Format("Report failed: {0}", response.ErrorMessage));
+                throw new Exception(string.Format("Getting runnable programs failed: {0}", response.ErrorMessage));
             }
             // Each returned info is wrapped, so the list order matches the service's order.
             return response.Infos.Select(programInternal => new ProjectRunnableProgram(programInternal)).ToList();
@@ -117,7 +117,7 @@ namespace Telmelia.Lk.Api.Ui
 
             // A transport-level success can still carry a failed operation; that case yields null
             // instead of an exception, so callers must check for null.
-            if (response.OperationStatus != OperationStatus.Success)
+            if (response.OperationStatus != OperationStatus.Ok)
             {
                 return null;
             }
