@@ -61,6 +61,8 @@ namespace Telmelia.Lk.Api.Tests
 
         public LoginFixture()
         {
+            // A service that is still ending would remove the pipe of the new one.
+            Assert.True(Service.Stopped());
             Proxy.Start();
             LoginScope = Proxy.Login("Standard", Form.Handle.ToInt64());
         }

@@ -64,14 +64,78 @@ namespace Telmelia.Lk.Api.Service.UiHost
             return new NamedPipeServerStream(PublicPipe, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances);
         }
 
+        /// <summary>
+        /// Mono's inner listener closes and reopens its pipe between connections, and drops one that
+        /// comes in just then; such a connection is made again and sent what the client has sent, while
+        /// the client is still there.
+        /// </summary>
         private static void Serve(NamedPipeServerStream outer)
         {
-            using (outer)
-            using (var inner = new NamedPipeClientStream(".", InnerPipe, PipeDirection.InOut))
+            var gate = new object();
+            var sent = new MemoryStream();
+            var inner = ConnectInner(sent);
+            var client = Task.Run(() =>
             {
-                inner.Connect();
-                outer.CopyToAsync(inner);
-                inner.CopyTo(outer);
+                var buffer = new byte[4096];
+                int count;
+                while ((count = outer.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    lock (gate)
+                    {
+                        sent.Write(buffer, 0, count);
+                        try
+                        {
+                            inner.Write(buffer, 0, count);
+                        }
+                        catch (Exception)
+                        {
+                            // The next connection is sent this too.
+                        }
+                    }
+                }
+            });
+
+            int first;
+            while ((first = ReadFirst(inner)) < 0 && !client.IsCompleted)
+            {
+                lock (gate)
+                {
+                    inner.Dispose();
+                    inner = ConnectInner(sent);
+                }
+            }
+
+            using (outer)
+            using (inner)
+            {
+                if (first >= 0)
+                {
+                    outer.WriteByte((byte)first);
+                    inner.CopyTo(outer);
+                }
+            }
+        }
+
+        private static NamedPipeClientStream ConnectInner(MemoryStream sent)
+        {
+            var inner = new NamedPipeClientStream(".", InnerPipe, PipeDirection.InOut);
+            inner.Connect();
+            sent.WriteTo(inner);
+            return inner;
+        }
+
+        /// <summary>
+        /// The service's first byte, or -1 when it dropped the connection.
+        /// </summary>
+        private static int ReadFirst(Stream inner)
+        {
+            try
+            {
+                return inner.ReadByte();
+            }
+            catch (IOException)
+            {
+                return -1;
             }
         }
 
