@@ -174,8 +174,9 @@ namespace Telmelia.Lk.Api.Ui
                 folderToRemove += "\\";
             }
 
-            // Strips the folder prefix, e.g. "X:\App\ApiService\bin\a.dll" becomes "bin\a.dll".
-            files.Modify((x) => { return x.Replace(folderToRemove, ""); });
+            // Strips the folder prefix, e.g. "X:\App\ApiService\bin\a.dll" becomes "bin\a.dll"; Mono
+            // lists "/app/ApiService\/bin/a.dll", so the separator left in front goes too.
+            files.Modify((x) => { return x.Replace(folderToRemove, "").TrimStart('/'); });
 
             return new HashSet<string>(files);
         }

@@ -56,13 +56,18 @@ namespace Telmelia.Lk.Api.Tests
     public class LoginFixture : IDisposable
     {
         public readonly Form Form = new Form();
-        public readonly ServiceProxy Proxy = new ServiceProxy(Service.Installation);
+        public readonly ServiceProxy Proxy;
         public readonly LoginScopeUi LoginScope;
 
-        public LoginFixture()
+        public LoginFixture() : this(Service.Installation)
+        {
+        }
+
+        internal LoginFixture(string installation)
         {
             // A service that is still ending would remove the pipe of the new one.
             Assert.True(Service.Stopped());
+            Proxy = new ServiceProxy(installation);
             Proxy.Start();
             LoginScope = Proxy.Login("Standard", Form.Handle.ToInt64());
         }
