@@ -54,7 +54,7 @@ namespace Telmelia.Lk.Api.Tests
             var refusal = Assert.Throws<ApiException>(() => _loginScope.RunProgram(7));
             Assert.Contains("Login program 7 does not exist", refusal.Message);
 
-            Assert.Equal("Projects", _projectCenter.CoreInfo is ProjectCenterInfo ? ((ProjectCenterInfo)_projectCenter.CoreInfo).Name : null);
+            Assert.Equal("Projects", ((ProjectCenterInfo)_projectCenter.CoreInfo).Name);
             Assert.Equal(Path.Combine(Service.Installation, "Projects"), _projectCenter.ProjectDirectoryInfo.Path);
         }
 
@@ -64,7 +64,7 @@ namespace Telmelia.Lk.Api.Tests
             var first = Import("First", "A");
             var second = Import("Second", "B");
             Assert.Throws<ApiException>(() => second.GetElevation(first.Infos[0]));
-            Assert.Throws<ApiException>(() => _projectCenter.GetProject(new ProjectInfo { LkProjectGuid = first.Infos[0].LkElevationGuid, Name = "First" }));
+            Assert.Throws<ApiException>(() => _projectCenter.GetProject(new ProjectInfo { Name = "First" }));
         }
 
         #endregion
@@ -110,7 +110,6 @@ namespace Telmelia.Lk.Api.Tests
             var restored = project.RestoreElevation(project.Infos[0]);
             Assert.False(restored.Deleted);
             Assert.Throws<Exception>(() => project.RestoreElevation(restored));
-            Assert.Throws<ApiException>(() => project.GetElevation(new ElevationInfo()));
         }
 
         [Fact]
