@@ -95,8 +95,6 @@ namespace Telmelia.Lk.Api.Ui
     /// <exception cref="Exception">It is thrown when the response success value is false.</exception>
     public ProjectInfo CreateLkProject()
     {
-      // The same request as SelectLkProject is sent, so both go through the same server dialog and
-      // differ only in their error text.
       var response = new AsyncServiceCall().WrapAsync(() => _apiService.CreateProject(new NewProjectRequest { CoreObjectId = CoreObjectId, Verbose = true }));
       if (!response.Success)
       {
@@ -153,9 +151,8 @@ namespace Telmelia.Lk.Api.Ui
     /// <exception cref="Exception">It is thrown when the response success value is false.</exception>
     public ProjectInfo SelectLkProject()
     {
-      // Selection reuses the CreateProject request, and the guid of the chosen project comes back
-      // in LkGuid.
-      var response = new AsyncServiceCall().WrapAsync(() => _apiService.CreateProject(new NewProjectRequest { CoreObjectId = CoreObjectId, Verbose = true }));
+      // The guid of the chosen project comes back in LkGuid.
+      var response = new AsyncServiceCall().WrapAsync(() => _apiService.SelectProject(new BaseMethodRequest { CoreObjectId = CoreObjectId, Verbose = true }));
       if (!response.Success)
       {
         throw new Exception(string.Format("Selecting project failed: {0}", response.ErrorMessage));

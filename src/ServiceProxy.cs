@@ -148,6 +148,7 @@ namespace Telmelia.Lk.Api.Ui
                 throw new Exception(baseResponse.ErrorMessage);
             }
 
+            _serviceProcess.Dispose();
             _serviceProcess = null;
         }
 

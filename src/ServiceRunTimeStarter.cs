@@ -121,12 +121,14 @@ namespace Telmelia.Lk.Api.Ui
                 return false;
             }
 
-            DriveInfo install = new DriveInfo(_installationPath);
-            DriveInfo temp = new DriveInfo(_locTempDir);
+            // A share path such as "\\server\share\app" has no drive: it is on the network and
+            // never a fixed drive.
+            bool installIsNetwork = _installationPath.StartsWith(@"\\") || new DriveInfo(_installationPath).DriveType == DriveType.Network;
+            bool tempIsFixed = !_locTempDir.StartsWith(@"\\") && new DriveInfo(_locTempDir).DriveType == DriveType.Fixed;
 
             // Files are copied only from a network drive to a fixed local drive; any other
             // combination runs in place.
-            return (install.DriveType == DriveType.Network) && (temp.DriveType == DriveType.Fixed);
+            return installIsNetwork && tempIsFixed;
         }
 
         public string LocalizeFiles()

@@ -75,8 +75,10 @@ namespace Telmelia.Lk.Api.Tests
         public void ProjectCenterCreatesSelectsAndOpensProjects()
         {
             var created = _projectCenter.CreateLkProject();
+            var count = _projectCenter.Infos.Count;
             var selected = _projectCenter.SelectLkProject();
-            Assert.NotEqual(created.LkProjectGuid, selected.LkProjectGuid);
+            Assert.Equal(created.LkProjectGuid, selected.LkProjectGuid);
+            Assert.Equal(count, _projectCenter.Infos.Count);
             Assert.Contains(_projectCenter.Infos, info => info.LkProjectGuid == created.LkProjectGuid);
 
             var project = _projectCenter.GetProject(selected);

@@ -73,6 +73,24 @@ namespace Telmelia.Lk.Api.Tests
         }
 
         [Fact]
+        public void AShareInstallationIsCopiedAndRunsInPlaceWithAShareTempFolder()
+        {
+            // With MONO_IOMAP, "\\mnt\lknet\x" is the share path of "/mnt/lknet/x".
+            var share = @"\" + NetworkInstallation().Replace('/', '\\');
+            Assert.StartsWith(LocTmp, new ServiceRunTimeStarter(share).LocalizeFiles());
+
+            Environment.SetEnvironmentVariable("LOCTMP", @"\" + LocTmp.Replace('/', '\\'));
+            try
+            {
+                Assert.StartsWith(@"\\", new ServiceRunTimeStarter(share).LocalizeFiles());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LOCTMP", LocTmp);
+            }
+        }
+
+        [Fact]
         public void ASecondRunCopiesOnlyWhatChanged()
         {
             var installation = NetworkInstallation();

@@ -33,6 +33,7 @@ namespace Telmelia.Lk.Api.Service.SC
         [OperationContract] InfosResponse<ProjectInfo> GetProjectInfos(BaseMethodRequest request);
         [OperationContract] CoreObjectResponse GetProject(ProjectCenterCoreObjectRequest request);
         [OperationContract] OperationResponse CreateProject(NewProjectRequest request);
+        [OperationContract] OperationResponse SelectProject(BaseMethodRequest request);
         [OperationContract] OperationResponse ImportProject(ImportProjectRequest request);
 
         #endregion

@@ -1,5 +1,6 @@
 // Stand-in for the Lk application's API service: keeps login scopes, one project center, projects,
-// elevations and elevation instances in memory; its dialogs act on the request as given and end Ok.
+// elevations and elevation instances in memory; its dialogs act on the request as given and end Ok,
+// but selecting a project where there is none ends Cancel.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -177,6 +178,21 @@ namespace Telmelia.Lk.Api.Service.UiHost
             {
                 Get<ProjectCenterInfo>(request.CoreObjectId);
                 return new OperationResponse { LkGuid = AddProject("Project " + (_projects.Count + 1)).Info.LkProjectGuid };
+            });
+        }
+
+        /// <summary>
+        /// The select project dialog: the newest project is chosen; with none it ends Cancel.
+        /// </summary>
+        public OperationResponse SelectProject(BaseMethodRequest request)
+        {
+            return Answer(() =>
+            {
+                Get<ProjectCenterInfo>(request.CoreObjectId);
+                var newest = _projects.LastOrDefault();
+                return newest == null
+                    ? new OperationResponse { OperationStatus = OperationStatus.Cancel }
+                    : new OperationResponse { LkGuid = newest.Info.LkProjectGuid };
             });
         }
 
