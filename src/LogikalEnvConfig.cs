@@ -30,9 +30,9 @@ namespace Telmelia.Lk.Api.Ui
 
             foreach (var cmdLineParam in cmdLineParams)
             {
-                var temp = cmdLineParam.ToUpper(CultureInfo.CurrentCulture);
+                var upperParam = cmdLineParam.ToUpper(CultureInfo.CurrentCulture);
 
-                if (temp.StartsWith("/DLL:"))
+                if (upperParam.StartsWith("/DLL:"))
                 {
                     var paramLength = "/DLL:".Length;
 
@@ -40,7 +40,7 @@ namespace Telmelia.Lk.Api.Ui
                     // case-insensitively.
                     _telmeliaDllArgument = cmdLineParam.Substring(paramLength, cmdLineParam.Length - paramLength);
                 }
-                else if (temp.Equals("/NOCOPYLOCAL"))
+                else if (upperParam.Equals("/NOCOPYLOCAL"))
                 {
                     _noCopyLocalArgument = true;
                 }
@@ -71,20 +71,20 @@ namespace Telmelia.Lk.Api.Ui
 
         private string getTempPathForEnvironment()
         {
-            var tmp1 = Environment.GetEnvironmentVariable("LOCTMP");
-            var tmp2 = Environment.GetEnvironmentVariable("LOCTEMP");
+            var locTmpVariable = Environment.GetEnvironmentVariable("LOCTMP");
+            var locTempVariable = Environment.GetEnvironmentVariable("LOCTEMP");
 
             var locTmp = DEFAULT_LOC_TMP_PATH;
 
             // LOCTMP wins over LOCTEMP; the fixed default is used only when both are unset or
             // empty.
-            if (!string.IsNullOrEmpty(tmp1))
+            if (!string.IsNullOrEmpty(locTmpVariable))
             {
-                locTmp = tmp1;
+                locTmp = locTmpVariable;
             }
-            else if (!string.IsNullOrEmpty(tmp2))
+            else if (!string.IsNullOrEmpty(locTempVariable))
             {
-                locTmp = tmp2;
+                locTmp = locTempVariable;
             }
 
             return locTmp;
