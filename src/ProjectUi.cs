@@ -43,8 +43,7 @@ namespace Telmelia.Lk.Api.Ui
                 }
             }
 
-            AsyncServiceCall asyncCall = new AsyncServiceCall();
-            var response = asyncCall.WrapAsync(() => _apiService.Report(new ReportRequest() { Verbose = true, CoreObjectId = CoreObjectId, ReportItemsLkGuid = guidList, ReportType = reportItem.Id, Parameters = parameters }));
+            var response = new AsyncServiceCall().WrapAsync(() => _apiService.Report(new ReportRequest() { Verbose = true, CoreObjectId = CoreObjectId, ReportItemsLkGuid = guidList, ReportType = reportItem.Id, Parameters = parameters }));
             if (!response.Success)
             {
                 throw new Exception(string.Format("Report failed: {0}", response.ErrorMessage));
@@ -53,8 +52,7 @@ namespace Telmelia.Lk.Api.Ui
 
         public IList<ProjectRunnableProgram> GetRunnablePrograms()
         {
-            AsyncServiceCall asyncCall = new AsyncServiceCall();
-            var response = asyncCall.WrapAsync(() => _apiService.GetProjectRunnables(new BaseMethodRequest() { CoreObjectId = CoreObjectId }));
+            var response = new AsyncServiceCall().WrapAsync(() => _apiService.GetProjectRunnables(new BaseMethodRequest() { CoreObjectId = CoreObjectId }));
             if (!response.Success)
             {
                 throw new Exception(string.Format("Getting runnable programs failed: {0}", response.ErrorMessage));
@@ -88,8 +86,7 @@ namespace Telmelia.Lk.Api.Ui
                 throw new Exception(string.Format("Elevation {0} is not deleted.", elevationInfo.Name));
             }
 
-            var asyncCall = new AsyncServiceCall();
-            var response = asyncCall.WrapAsync(() => _apiService.RestoreElevation(new RestoreRequest() { CoreObjectId = CoreObjectId, LKGuid = elevationInfo.LkElevationGuid }));
+            var response = new AsyncServiceCall().WrapAsync(() => _apiService.RestoreElevation(new RestoreRequest() { CoreObjectId = CoreObjectId, LKGuid = elevationInfo.LkElevationGuid }));
             if (!response.Success)
             {
                 throw new Exception(string.Format("Restore elevation failed:{0}", response.ErrorMessage));
@@ -107,8 +104,7 @@ namespace Telmelia.Lk.Api.Ui
 
         public ElevationInfo CreateLkElevation(string elevationName, ElementType elementType)
         {
-            AsyncServiceCall asyncCall = new AsyncServiceCall();
-            var response = asyncCall.WrapAsync(() => _apiService.CreateElevation(new NewElevationRequest() { Verbose = true, CoreObjectId = CoreObjectId, ElementTypeId = elementType.ElementTypeId, ElevationName = elevationName }));
+            var response = new AsyncServiceCall().WrapAsync(() => _apiService.CreateElevation(new NewElevationRequest() { Verbose = true, CoreObjectId = CoreObjectId, ElementTypeId = elementType.ElementTypeId, ElevationName = elevationName }));
             
             if (!response.Success)
             {

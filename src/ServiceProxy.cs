@@ -138,8 +138,7 @@ namespace Telmelia.Lk.Api.Ui
             }
 
             var service = GetAvailableService();
-            AsyncServiceCall asyncCall = new AsyncServiceCall();
-            BaseResponse baseResponse = asyncCall.WrapAsync(() => service.Shutdown());
+            BaseResponse baseResponse = new AsyncServiceCall().WrapAsync(() => service.Shutdown());
             if (!baseResponse.Success)
             {
                 // A failed shutdown kills the process, but _serviceProcess stays set, so a later
@@ -200,8 +199,7 @@ namespace Telmelia.Lk.Api.Ui
             }
 
             var service = GetAvailableService();
-            AsyncServiceCall asyncCall = new AsyncServiceCall();
-            CoreObjectResponse coreObjectResponse = asyncCall.WrapAsync(() => service.Login(new LoginRequestBase() {
+            CoreObjectResponse coreObjectResponse = new AsyncServiceCall().WrapAsync(() => service.Login(new LoginRequestBase() {
                 Verbose = true,
                 ProgramMode = programMode,
                 InstallationPath = _installationPath,
